@@ -24,6 +24,7 @@ namespace WeiXinApi
 		private readonly ConcurrentDictionary<string, string> accessTokens = new ConcurrentDictionary<string, string>();
 		private readonly ConcurrentDictionary<string, string> oauthTokens = new ConcurrentDictionary<string, string>();
 		private readonly ConcurrentDictionary<string, (string Token, DateTime EndTime)> webTokens = new ConcurrentDictionary<string, (string Token, DateTime EndTime)>();
+		private readonly ConcurrentDictionary<string, (string TotalFee, string PrepayId)> orders = new ConcurrentDictionary<string, (string TotalFee, string PrepayId)>();
 
 		public WeiXinApiServer(string prefix)
 		{
@@ -148,7 +149,10 @@ namespace WeiXinApi
 			});
 		}
 
-		private static string Unifiedorder(XElement order)
+		/// <summary>
+		/// 同一商户订单号再下单：金额相同给原 prepay_id，不同则业务失败 OUT_TRADE_NO_USED
+		/// </summary>
+		private string Unifiedorder(XElement order)
 		{
 			var missing = new[] { "appid", "mch_id", "out_trade_no", "total_fee", "notify_url", "trade_type", "sign" }
 				.FirstOrDefault(name => string.IsNullOrEmpty((string)order.Element(name)));
@@ -156,7 +160,13 @@ namespace WeiXinApi
 			{
 				return $"<xml><return_code>FAIL</return_code><return_msg>missing {missing}</return_msg></xml>";
 			}
-			return $"<xml><return_code>SUCCESS</return_code><return_msg>OK</return_msg><result_code>SUCCESS</result_code><prepay_id>wx{NewToken()}</prepay_id></xml>";
+			var totalFee = (string)order.Element("total_fee");
+			var opened = orders.GetOrAdd((string)order.Element("out_trade_no"), _ => (totalFee, "wx" + NewToken()));
+			if (opened.TotalFee != totalFee)
+			{
+				return "<xml><return_code>SUCCESS</return_code><return_msg>OK</return_msg><result_code>FAIL</result_code><err_code>OUT_TRADE_NO_USED</err_code></xml>";
+			}
+			return $"<xml><return_code>SUCCESS</return_code><return_msg>OK</return_msg><result_code>SUCCESS</result_code><prepay_id>{opened.PrepayId}</prepay_id></xml>";
 		}
 
 		/// <summary>

@@ -95,6 +95,8 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Tests
 			var opened = pay.CreatUnifiedorder(order, payInfo);
 			Assert.True(opened.Success);
 			Assert.StartsWith("wx", opened.Code);
+			order.TotalFee = 200;
+			Assert.False(pay.CreatUnifiedorder(order, payInfo).Success);
 			payInfo.NotifyUrl = "";
 			Assert.False(pay.CreatUnifiedorder(order, payInfo).Success);
 		}
@@ -113,16 +115,17 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Tests
 		public async Task PayNotificationIsCheckedOnce()
 		{
 			var no = NewNo();
-			var paid = await pay.CheckPayRequestAsync(Notification("SUCCESS", no, null), payInfo);
+			var paid = await pay.CheckPayRequestAsync(Notification("SUCCESS", "SUCCESS", no, null), payInfo);
 			Assert.True(paid.Success);
 			Assert.Equal(no, paid.Code);
 			Assert.Equal(100, paid.Id);
 			Assert.Equal("o-payer", paid.Msg);
-			var again = await pay.CheckPayRequestAsync(Notification("SUCCESS", no, null), payInfo);
+			var again = await pay.CheckPayRequestAsync(Notification("SUCCESS", "SUCCESS", no, null), payInfo);
 			Assert.True(again.Success);
 			Assert.Equal(0, again.Id);
-			Assert.False((await pay.CheckPayRequestAsync(Notification("SUCCESS", NewNo(), "WRONG"), payInfo)).Success);
-			Assert.False((await pay.CheckPayRequestAsync(Notification("FAIL", NewNo(), null), payInfo)).Success);
+			Assert.False((await pay.CheckPayRequestAsync(Notification("SUCCESS", "SUCCESS", NewNo(), "WRONG"), payInfo)).Success);
+			Assert.False((await pay.CheckPayRequestAsync(Notification("FAIL", "SUCCESS", NewNo(), null), payInfo)).Success);
+			Assert.False((await pay.CheckPayRequestAsync(Notification("SUCCESS", "FAIL", NewNo(), null), payInfo)).Success);
 		}
 
 		[Fact]
@@ -202,11 +205,11 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Tests
 			}
 		}
 
-		private static string Notification(string returnCode, string outTradeNo, string sign)
+		private static string Notification(string returnCode, string resultCode, string outTradeNo, string sign)
 		{
 			var fields = new SortedDictionary<string, string>(StringComparer.Ordinal)
 			{
-				["appid"] = "wx-app", ["nonce_str"] = "n1", ["openid"] = "o-payer", ["out_trade_no"] = outTradeNo, ["return_code"] = returnCode, ["total_fee"] = "100"
+				["appid"] = "wx-app", ["nonce_str"] = "n1", ["openid"] = "o-payer", ["out_trade_no"] = outTradeNo, ["result_code"] = resultCode, ["return_code"] = returnCode, ["total_fee"] = "100"
 			};
 			sign ??= Md5(string.Join("&", fields.Select(field => field.Key + "=" + field.Value)) + "&key=" + PayKey);
 			return "<xml>" + string.Concat(fields.Select(field => $"<{field.Key}><![CDATA[{field.Value}]]></{field.Key}>")) + $"<sign>{sign}</sign></xml>";

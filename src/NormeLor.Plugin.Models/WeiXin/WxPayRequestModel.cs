@@ -6,6 +6,7 @@ namespace NormeLor.Plugin.Models.WeiXin
 	public class WxPayRequestModel
 	{
 		public string return_code { get; set; }
+		public string result_code { get; set; }
 		public string out_trade_no { get; set; }
 		public string openid { get; set; }
 		public int total_fee { get; set; }

@@ -6,6 +6,7 @@ namespace NormeLor.Plugin.Models.WeiXin
 	public class WxPayReturnModel
 	{
 		public string return_code { get; set; }
+		public string result_code { get; set; }
 		public string prepay_id { get; set; }
 	}
 }

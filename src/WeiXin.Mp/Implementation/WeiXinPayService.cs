@@ -52,7 +52,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 				return result;
 			}
 			var returnmodel = StringHelper.DeserializeXml<WxPayReturnModel>(res.Value);
-			if (returnmodel == null || returnmodel.return_code != "SUCCESS")
+			if (returnmodel == null || returnmodel.return_code != "SUCCESS" || returnmodel.result_code != "SUCCESS")
 			{
 				_logger.LogError(reqdata);
 				_logger.LogError(res.Value);
@@ -160,7 +160,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 				var dict = StringHelper.XmlToIDictionary(xml);
 
 				var model = StringHelper.DeserializeXml<WxPayRequestModel>(xml);
-				if (model.return_code.ToUpper() != "SUCCESS")
+				if (model.return_code.ToUpper() != "SUCCESS" || model.result_code != "SUCCESS")
 				{
 					return result;
 				}
