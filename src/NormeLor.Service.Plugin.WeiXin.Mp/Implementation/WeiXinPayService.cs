@@ -70,17 +70,17 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 		/// <returns></returns>
 		public WxPayConfig ShowPayConfig(string prepayId, WxPayInfo info)
 		{
-			var orderNo = new WxPayConfig()
+			var payConfig = new WxPayConfig()
 			{
 				Appid = info.Appid
 			};
 			var now = System.DateTime.Now;
 			now = now.ToUniversalTime();
-			orderNo.TimeStamp = ((now.Ticks - 621355968000000000L) / 10000000L).ToString();
-			orderNo.NonceStr = Senparc.Weixin.MP.Helpers.JSSDKHelper.GetNoncestr();
-			orderNo.Package = "prepay_id=" + prepayId;
-			orderNo.PaySign = CreatWcPayRequestpaySign(orderNo, info);
-			return orderNo;
+			payConfig.TimeStamp = ((now.Ticks - 621355968000000000L) / 10000000L).ToString();
+			payConfig.NonceStr = Senparc.Weixin.MP.Helpers.JSSDKHelper.GetNoncestr();
+			payConfig.Package = "prepay_id=" + prepayId;
+			payConfig.PaySign = CreatWcPayRequestpaySign(payConfig, info);
+			return payConfig;
 		}
 
 		/// <summary>
@@ -145,9 +145,9 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 			var xml = xmlDict.ToXmlString();
 			return xml;
 		}
-		string CreatSign(string tringA, string PayApi)
+		string CreatSign(string stringA, string PayApi)
 		{
-			var stringSignTemp = tringA + "&key=" + PayApi;
+			var stringSignTemp = stringA + "&key=" + PayApi;
 			var sign = SafeSecurityHelper.Md5Encrypt(stringSignTemp).ToUpper();
 			return sign;
 		}
@@ -164,7 +164,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 				{
 					return result;
 				}
-				if (await CheckooutTradeNoAsync(model.out_trade_no))
+				if (await CheckOutTradeNoAsync(model.out_trade_no))
 				{
 					result.Success = true;
 					result.Code = model.out_trade_no;
@@ -174,13 +174,13 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 				}
 
 				dict.Remove("sign");
-				var tringA = dict.ToOrderString();
-				var sign = CreatSign(tringA, info.PayApi);
+				var stringA = dict.ToOrderString();
+				var sign = CreatSign(stringA, info.PayApi);
 				if (model.sign != sign)
 				{
 					return result;
 				}
-				await AddoutTradeNoAsync(model.out_trade_no);
+				await AddOutTradeNoAsync(model.out_trade_no);
 				result.Success = true;
 				result.Code = model.out_trade_no;
 				result.Id = model.total_fee;
@@ -193,12 +193,12 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 			}
 			return result;
 		}
-		private async Task<bool> CheckooutTradeNoAsync(string outTradeNo)
+		private async Task<bool> CheckOutTradeNoAsync(string outTradeNo)
 		{
 			var key = "WenXinPayService_WeiXinTokenTradeNo";
 			return await redisCachesService.HashDayExistsAsync(key, outTradeNo);
 		}
-		private async Task AddoutTradeNoAsync(string outTradeNo)
+		private async Task AddOutTradeNoAsync(string outTradeNo)
 		{
 			var key = "WenXinPayService_WeiXinTokenTradeNo";
 			await redisCachesService.HashDayAddAsync(key, outTradeNo, "0");

@@ -193,22 +193,22 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 		public WxUserOpenId OauthOpenId(string AppId, string Appsecret, string Code)
 		{
 			var result = new WxUserOpenId();
-			var value1 = AuthorizationCode(AppId, Appsecret, Code);
-			if (value1.Success)
+			var accessTokenResult = AuthorizationCode(AppId, Appsecret, Code);
+			if (accessTokenResult.Success)
 			{
-				if (!string.IsNullOrEmpty(value1.Value.openid))
+				if (!string.IsNullOrEmpty(accessTokenResult.Value.openid))
 				{
-					result.OpenId = value1.Value.openid;
+					result.OpenId = accessTokenResult.Value.openid;
 					result.Success = true;
 				}
 				else
 				{
-					result.Msg = value1.Value.errmsg;
+					result.Msg = accessTokenResult.Value.errmsg;
 				}
 			}
 			else
 			{
-				result.Msg = value1.Msg;
+				result.Msg = accessTokenResult.Msg;
 			}
 			return result;
 		}
@@ -223,24 +223,24 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 		{
 			var result = new WxUserInfo();
 			//验证状态
-			var value1 = AuthorizationCode(AppId, Appsecret, Code);
-			if (value1.Success)
+			var accessTokenResult = AuthorizationCode(AppId, Appsecret, Code);
+			if (accessTokenResult.Success)
 			{
-				var value2 = AuthorizationInfo(value1.Value.access_token, value1.Value.openid);
-				if (value2.Success)
+				var userInfoResult = AuthorizationInfo(accessTokenResult.Value.access_token, accessTokenResult.Value.openid);
+				if (userInfoResult.Success)
 				{
-					if (!string.IsNullOrEmpty(value1.Value.openid))
+					if (!string.IsNullOrEmpty(accessTokenResult.Value.openid))
 					{
 						var outdata = new WxUserInfo
 						{
-							Headimgurl = value2.Value.headimgurl,
-							Nickname = value2.Value.nickname,
-							OpenId = value2.Value.openid,
-							Unionid = value2.Value.unionid,
-							City = value2.Value.city,
-							Country = value2.Value.country,
-							Province = value2.Value.province,
-							Sex = value2.Value.sex,
+							Headimgurl = userInfoResult.Value.headimgurl,
+							Nickname = userInfoResult.Value.nickname,
+							OpenId = userInfoResult.Value.openid,
+							Unionid = userInfoResult.Value.unionid,
+							City = userInfoResult.Value.city,
+							Country = userInfoResult.Value.country,
+							Province = userInfoResult.Value.province,
+							Sex = userInfoResult.Value.sex,
 							Success = true
 						};
 						result = outdata;
@@ -252,12 +252,12 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 				}
 				else
 				{
-					result.Msg = value2.Msg;
+					result.Msg = userInfoResult.Msg;
 				}
 			}
 			else
 			{
-				result.Msg = value1.Msg;
+				result.Msg = accessTokenResult.Msg;
 			}
 			return result;
 		}
