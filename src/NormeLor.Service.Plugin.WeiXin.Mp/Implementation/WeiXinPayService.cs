@@ -74,9 +74,8 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 			{
 				Appid = info.Appid
 			};
-			var now = System.DateTime.Now;
-			now = now.ToUniversalTime();
-			payConfig.TimeStamp = ((now.Ticks - 621355968000000000L) / 10000000L).ToString();
+			var now = DateTime.Now.ToUniversalTime();
+			payConfig.TimeStamp = ((now.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond).ToString();
 			payConfig.NonceStr = Senparc.Weixin.MP.Helpers.JSSDKHelper.GetNoncestr();
 			payConfig.Package = "prepay_id=" + prepayId;
 			payConfig.PaySign = CreatWcPayRequestpaySign(payConfig, info);

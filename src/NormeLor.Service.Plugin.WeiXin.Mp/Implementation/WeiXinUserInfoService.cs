@@ -175,7 +175,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 			var url = string.Empty;
 			if (string.IsNullOrEmpty(redirectUrl))
 			{
-				url = $"https://open.weixin.qq.com/connect/oauth2/authorize?appid={AppId}&redirect_uri={"{0}"}&response_type=code&scope={scope}#wechat_redirect";
+				url = $"https://open.weixin.qq.com/connect/oauth2/authorize?appid={AppId}&redirect_uri={{0}}&response_type=code&scope={scope}#wechat_redirect";
 			}
 			else
 			{
@@ -231,7 +231,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 				{
 					if (!string.IsNullOrEmpty(accessTokenResult.Value.openid))
 					{
-						var outdata = new WxUserInfo
+						result = new WxUserInfo
 						{
 							Headimgurl = userInfoResult.Value.headimgurl,
 							Nickname = userInfoResult.Value.nickname,
@@ -243,7 +243,6 @@ namespace NormeLor.Service.Plugin.WeiXin.Mp.Implementation
 							Sex = userInfoResult.Value.sex,
 							Success = true
 						};
-						result = outdata;
 					}
 					else
 					{
